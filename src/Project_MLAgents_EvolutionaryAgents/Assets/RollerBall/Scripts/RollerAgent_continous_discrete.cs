@@ -88,6 +88,14 @@ public class RollerAgent_continous_discrete : Agent
     ///Function to test the agents on heuristics.
     public override void Heuristic(in ActionBuffers actionsOut)
     {
+        //Access the actionBuffers.
+        ActionSegment<float> continuousActionsOut = actionsOut.ContinuousActions;
+        ActionSegment<int> discreteActionsOut = actionsOut.DiscreteActions;
+
+        continuousActionsOut[0] = Input.GetAxis("Horizontal");
+        continuousActionsOut[1] = Input.GetAxis("Horizontal");
+        discreteActionsOut[0] = Input.GetAxis("Vertical") > 0 ? 1 : 0;
+        discreteActionsOut[1] = Input.GetAxis("Vertical") < 0 ? 1 : 0;
     }
 
     ///Function to reset the episode.

@@ -114,10 +114,10 @@ public class RollerAgent_discrete : Agent
     {
         //Access the actionBuffers.
         //Inputs are normalized between -1 and 1, that is why we use continuous instead of discrete.
-        ActionSegment<float> continuousActionsOut = actionsOut.ContinuousActions;
+        ActionSegment<int> discreteActionsOut = actionsOut.DiscreteActions;
 
-        continuousActionsOut[0] = Input.GetAxis("Horizontal");
-        continuousActionsOut[1] = Input.GetAxis("Vertical");
+        discreteActionsOut[0] = Input.GetAxis("Horizontal") > 0 ? 1 : Input.GetAxis("Horizontal") < 0 ? 2 : 0;
+        discreteActionsOut[1] = Input.GetAxis("Vertical") > 0 ? 1 : Input.GetAxis("Vertical") < 0 ? 2 : 0;
     }
 
     ///Function to reset the episode.
