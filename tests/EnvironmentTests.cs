@@ -102,12 +102,21 @@ public class EnvironmentTests
         Assert.Equal(Vector3.zero, agent.GetComponent<Rigidbody>().velocity);
     }
 
-    [Fact]
-    public void FoodLandsWhereItsBoxIsFreeAndGetNewPositionMovesIt()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(4)]
+    public void FoodLandsWhereItsBoxIsFreeAndGetNewPositionMovesIt(float arenaX)
     {
         Scene.Clear();
         UnityEngine.Random.InitState(1);
         SmartFood[] food = Program.BuildFood(40);
+        // The food under an arena that may stand away from the origin.
+        GameObject arena = new GameObject("Arena");
+        arena.transform.position = new Vector3(arenaX, 0, 0);
+        foreach (SmartFood piece in food)
+        {
+            piece.transform.parent = arena.transform;
+        }
         Scene.Run(1);
         AssertFree(food);
 
@@ -117,15 +126,16 @@ public class EnvironmentTests
         AssertFree(food);
     }
 
-    // Each piece within +-8 at y 0.5, its 0.8 box clear of the obstacles and the other pieces.
+    // Each piece within +-8 of its arena at y 0.5, its 0.8 box clear of the obstacles and the other pieces.
     static void AssertFree(SmartFood[] food)
     {
         foreach (SmartFood piece in food)
         {
+            Vector3 local = piece.transform.localPosition;
+            Assert.InRange(local.x, -8f, 8f);
+            Assert.InRange(local.z, -8f, 8f);
+            Assert.Equal(0.5f, local.y);
             Vector3 at = piece.transform.position;
-            Assert.InRange(at.x, -8f, 8f);
-            Assert.InRange(at.z, -8f, 8f);
-            Assert.Equal(0.5f, at.y);
             piece.gameObject.SetActive(false);
             Assert.False(Physics.CheckBox(at, new Vector3(0.4f, 0.4f, 0.4f)), at.ToString());
             piece.gameObject.SetActive(true);
