@@ -18,7 +18,7 @@ public class SmartFood : MonoBehaviour
             // Random position in the arena.
             Vector3 FoodSpawn = new Vector3(Random.Range(-8f, 8f), 0.5f, Random.Range(-8f, 8f));
             // Trivial function that says that the food is spawned in a empty space.
-            // It is checked in the world, where the arena's origin stands under the local position.
+            // Checked in the world: the arena's origin plus the local position.
             bool packman_food = Physics.CheckBox(FoodSpawn + this.transform.position - this.transform.localPosition, new Vector3(1, 1, 1) * 0.4f);
             // Spawn food and return a positive result.
             if (packman_food == false)
