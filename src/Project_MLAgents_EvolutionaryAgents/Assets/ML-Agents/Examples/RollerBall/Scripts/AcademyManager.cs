@@ -29,7 +29,7 @@ public class AcademyManager : MonoBehaviour
     {
         m_ResetParams = Academy.Instance.EnvironmentParameters;
 
-        agentIndex = (int)m_ResetParams.GetWithDefault("agent_type", (float)0);
+        agentIndex = (int)m_ResetParams.GetWithDefault("agent_type", 0f);
         activateGUI = true;
 
         SelectedAgent = Agents[agentIndex];
