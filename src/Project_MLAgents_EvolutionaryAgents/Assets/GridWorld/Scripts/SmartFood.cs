@@ -19,9 +19,9 @@ public class SmartFood : MonoBehaviour
             Vector3 FoodSpawn = new Vector3(Random.Range(-8f, 8f), 0.5f, Random.Range(-8f, 8f));
             // Trivial function that says that the food is spawned in a empty space.
             // Checked in the world: the arena's origin plus the local position.
-            bool packman_food = Physics.CheckBox(FoodSpawn + this.transform.position - this.transform.localPosition, new Vector3(1, 1, 1) * 0.4f);
+            bool spaceOccupied = Physics.CheckBox(FoodSpawn + this.transform.position - this.transform.localPosition, new Vector3(1, 1, 1) * 0.4f);
             // Spawn food and return a positive result.
-            if (packman_food == false)
+            if (spaceOccupied == false)
             {
                 this.transform.localPosition = FoodSpawn;
                 foodSpawned = true;
