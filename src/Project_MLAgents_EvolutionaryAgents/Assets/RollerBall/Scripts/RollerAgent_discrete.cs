@@ -113,7 +113,7 @@ public class RollerAgent_discrete : Agent
     public override void Heuristic(in ActionBuffers actionsOut)
     {
         //Access the actionBuffers.
-        //Inputs are normalized between -1 and 1, that is why we use continuous instead of discrete.
+        //Inputs are normalized between -1 and 1, their sign picks the branch.
         ActionSegment<int> discreteActionsOut = actionsOut.DiscreteActions;
 
         discreteActionsOut[0] = Input.GetAxis("Horizontal") > 0 ? 1 : Input.GetAxis("Horizontal") < 0 ? 2 : 0;
